@@ -455,8 +455,8 @@ namespace Elmerio.BTSyncLib
         {
             // Returns the untyped parse result, which is usually a JObject, so callers reach
             // fields with dynamic member access.
-            string t = await webClient.DownloadStringTaskAsync(request.ToString());
-            return await JsonConvert.DeserializeObjectAsync(t);
+            string response = await webClient.DownloadStringTaskAsync(request.ToString());
+            return await JsonConvert.DeserializeObjectAsync(response);
         }
 
         private Request BuildRequest(string apiMethod, string secret = "")
