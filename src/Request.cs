@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 
 namespace Elmerio.BTSyncLib
@@ -33,7 +31,7 @@ namespace Elmerio.BTSyncLib
         /// <returns></returns>
         public override string ToString()
         {
-            var b = new System.Text.StringBuilder();
+            var b = new StringBuilder();
             b.Append(BaseUrl);
             for (var i = 0; i < Parameters.Count; i++)
             {
